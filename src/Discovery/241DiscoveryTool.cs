@@ -284,4 +284,208 @@ namespace DiscoveryGUI
         }
 
     }
+
+    class DiscCfgResponse
+    {
+        public bool goodMsg;
+        public const int DISC_GET_CFG_RESPONSE_SIZE = 1398;
+
+        IPAddress responderIP;
+        byte[] msg = new byte[DISC_GET_CFG_RESPONSE_SIZE];
+
+        public DiscCfgResponse(byte[] msg, IPAddress remoteIP)
+        {
+            SetRawMsg(msg, remoteIP);
+        }
+
+        public void Clear()
+        {
+            Array.Clear(msg, 0, DISC_GET_CFG_RESPONSE_SIZE);
+            goodMsg = false;
+        }
+
+        public void SetRawMsg(byte[] databytes, IPAddress remoteIP)
+        {
+            responderIP = remoteIP;
+            if (databytes.Length != DISC_GET_CFG_RESPONSE_SIZE)
+            {
+                goodMsg = false;
+                return;
+            }
+
+            Array.Copy(databytes, this.msg, DISC_GET_CFG_RESPONSE_SIZE);
+            goodMsg = true;
+        }
+
+        private IPAddress GetAddr(int offset)
+        {
+            Byte[] num = { msg[offset], msg[offset + 1], msg[offset + 2], msg[offset + 3] };
+            return new IPAddress(num);
+        }
+
+        private UInt16 GetUInt16(int offset)
+        {
+            return (ushort)(msg[offset + 1] << 8 | msg[offset]);
+        }
+
+        private string GetText(int offset, int size)
+        {
+            int len = 0;
+            while (len < size && msg[offset + len] != 0)
+            {
+                len++;
+            }
+            return Encoding.ASCII.GetString(msg, offset, len);
+        }
+
+        public byte GetIpAddrMode()
+        {
+            return msg[10];
+        }
+
+        public IPAddress GetIPAddr()
+        {
+            return GetAddr(11);
+        }
+
+        public UInt16 GetTelnetPort()
+        {
+            return GetUInt16(15);
+        }
+
+        public IPAddress GetIPMaskAddr()
+        {
+            return GetAddr(17);
+        }
+
+        public IPAddress GetGatewayAddr()
+        {
+            return GetAddr(21);
+        }
+
+        public IPAddress GetDNS1Addr()
+        {
+            return GetAddr(25);
+        }
+
+        public IPAddress GetDNS2Addr()
+        {
+            return GetAddr(29);
+        }
+
+        public byte GetEth0Mode()
+        {
+            return msg[33];
+        }
+
+        public byte GetEth1Mode()
+        {
+            return msg[34];
+        }
+
+        public UInt32 GetBaudRate()
+        {
+            return (uint)msg[38] << 24 | (uint)msg[37] << 16 | (uint)msg[36] << 8 | msg[35];
+        }
+
+        public byte GetCommMode()
+        {
+            return msg[39];
+        }
+
+        public UInt16 GetTunnelPort0()
+        {
+            return GetUInt16(40);
+        }
+
+        public UInt16 GetTunnelPort1()
+        {
+            return GetUInt16(42);
+        }
+
+        public UInt16 GetWebServPort()
+        {
+            return GetUInt16(44);
+        }
+
+        public UInt16 GetSSLPort()
+        {
+            return GetUInt16(46);
+        }
+
+        public bool GetSSLEnabled()
+        {
+            return msg[48] != 0;
+        }
+
+        public string GetInitServIP()
+        {
+            return GetText(50, 64);
+        }
+
+        public string GetInitServURL()
+        {
+            return GetText(114, 204);
+        }
+
+        public string GetInitStr()
+        {
+            return GetText(318, 400);
+        }
+
+        public UInt16 GetInitRetryCount()
+        {
+            return GetUInt16(718);
+        }
+
+        public UInt16 GetInitRetrySleep()
+        {
+            return GetUInt16(720);
+        }
+
+        public byte GetInitLongBeep()
+        {
+            return msg[722];
+        }
+
+        public byte GetInitShortBeep()
+        {
+            return msg[723];
+        }
+
+        public string GetDataServIP()
+        {
+            return GetText(724, 64);
+        }
+
+        public string GetDataServURL()
+        {
+            return GetText(788, 204);
+        }
+
+        public string GetDataStr()
+        {
+            return GetText(992, 400);
+        }
+
+        public UInt16 GetDataRetryCount()
+        {
+            return GetUInt16(1392);
+        }
+
+        public UInt16 GetDataRetrySleep()
+        {
+            return GetUInt16(1394);
+        }
+
+        public byte GetDataLongBeep()
+        {
+            return msg[1396];
+        }
+
+        public byte GetDataShortBeep()
+        {
+            return msg[1397];
+        }
+    }
 }

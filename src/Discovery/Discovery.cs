@@ -490,6 +490,28 @@ namespace DiscoveryGUI
             sw.Close();
         }
 
+        public string[] DisplayInvalidIP(string[] ipList)
+        {
+            string ipPattern = @"(25[0-5]|2[0-4][0-9]|1[0-9][0-9]|[1-9]?[0-9])(\.(25[0-5]|2[0-4][0-9]|1[0-9][0-9]|[1-9]?[0-9])){3}";
+            List<string> validIPs = new List<string>();
+            string invalidIPs = "";
+
+            foreach (string ip in ipList)
+            {
+                if (String.IsNullOrWhiteSpace(ip))
+                    continue;
+                if (System.Text.RegularExpressions.Regex.IsMatch(ip, "^" + ipPattern + "(-" + ipPattern + ")?$"))
+                    validIPs.Add(ip);
+                else
+                    invalidIPs += ip + Environment.NewLine;
+            }
+            if (invalidIPs != "")
+            {
+                MessageBox.Show("Invalid IP address entries:" + Environment.NewLine + invalidIPs);
+            }
+            return validIPs.ToArray();
+        }
+
         public void DiscoveryCallback(IAsyncResult ar)
         {
             try
