@@ -185,6 +185,8 @@ namespace DiscoveryGUI
                     BackgroundWorker updatewk = new BackgroundWorker();
 
                     updatewk.DoWork += new DoWorkEventHandler(worker_DoUpdateWork);
+                    updatewk.WorkerReportsProgress = true;
+                    updatewk.ProgressChanged += new ProgressChangedEventHandler(worker_UpdateProgressChanged);
                     updatewk.RunWorkerCompleted += new RunWorkerCompletedEventHandler(worker_UpdateCompleted);
 
                     if (isFirmware)
@@ -255,6 +257,7 @@ namespace DiscoveryGUI
                 else
                 {
                     iteration++;
+                    ((BackgroundWorker)sender).ReportProgress(100 * iteration / CountTime);
                     if (iteration > CountTime || devcount >= unitsToUpdate)  // slightly more than 2 minutes
                         bDone = true;
                     Thread.Sleep(100);
