@@ -309,7 +309,7 @@ namespace DiscoveryGUI
                     if (discVM.discResponses[gridcount].goodMsg == true)
                         AddDataGrid241Entry((byte)discVM.discResponses[gridcount].GetHwVersion(), (string)discVM.discResponses[gridcount].GetNetworkMacAddrStr(), discVM.discResponses[gridcount].GetRespondersIP().ToString(), (string)discVM.discResponses[gridcount].GetLocationStr(), gridcount);
                     else
-                        DataGrid241.Items.Add("received bad msg from " + discVM.discResponses[gridcount].GetRespondersIP().ToString());
+                        list241s.Add(new DeviceDescription() { IpAddr = discVM.discResponses[gridcount].GetRespondersIP().ToString(), Location = "received bad msg from " + discVM.discResponses[gridcount].GetRespondersIP().ToString(), ResponseIndex = gridcount });
                     zerocount = 0;
                 }
                 else
