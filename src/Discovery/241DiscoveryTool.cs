@@ -105,29 +105,25 @@ namespace DiscoveryGUI
 
         public string GetNetworkMacAddrStr()
         {
-            string macaddr = ( String.Format("{0:X2}:{1:X2}:{2:X2}:{3:X2}:{4:X2}:{5:X2}", discMsg[29], discMsg[30], discMsg[31], discMsg[32], discMsg[33], discMsg[34]));
-            return macaddr;
+            return String.Format("{0:X2}:{1:X2}:{2:X2}:{3:X2}:{4:X2}:{5:X2}", discMsg[29], discMsg[30], discMsg[31], discMsg[32], discMsg[33], discMsg[34]);
         }
 
         public IPAddress GetNetworkIPAddr()
         {
             Byte[] num = {discMsg[36], discMsg[37], discMsg[38], discMsg[39]};
-            IPAddress ip = new IPAddress(num);
-            return ip;
+            return new IPAddress(num);
         }
 
         public IPAddress GetNetMask()
         {
             Byte[] num = { discMsg[40], discMsg[41], discMsg[42], discMsg[43] };
-            IPAddress ip = new IPAddress(num);
-            return ip;
+            return new IPAddress(num);
         }
 
         public IPAddress GetGateway()
         {
             Byte[] num = { discMsg[44], discMsg[45], discMsg[46], discMsg[47] };
-            IPAddress ip = new IPAddress(num);
-            return ip;
+            return new IPAddress(num);
         }
 
         public string GetLocationStr()
@@ -160,8 +156,7 @@ namespace DiscoveryGUI
         public IPAddress GetTelnetIPSrc()
         {
             Byte[] num = { discMsg[92], discMsg[93], discMsg[94], discMsg[95] };
-            IPAddress ip = new IPAddress(num);
-            return ip;
+            return new IPAddress(num);
         }
 
         public UInt16 GetTelnetPort()
@@ -172,8 +167,7 @@ namespace DiscoveryGUI
         public IPAddress GetTunnel0IPSrc()
         {
             Byte[] num = { discMsg[98], discMsg[99], discMsg[100], discMsg[101] };
-            IPAddress ip = new IPAddress(num);
-            return ip;
+            return new IPAddress(num);
         }
 
         public UInt16 GetTunnel0Port()
@@ -183,22 +177,19 @@ namespace DiscoveryGUI
 
         public string GetDeviceMacAddrStr()
         {
-            string macaddr = (String.Format("{0:X2}:{1:X2}:{2:X2}:{3:X2}:{4:X2}:{5:X2}", discMsg[104], discMsg[105], discMsg[106], discMsg[107], discMsg[108], discMsg[109]));
-            return macaddr;
+            return String.Format("{0:X2}:{1:X2}:{2:X2}:{3:X2}:{4:X2}:{5:X2}", discMsg[104], discMsg[105], discMsg[106], discMsg[107], discMsg[108], discMsg[109]);
         }
 
         public IPAddress GetDeviceIPAddr()
         {
             Byte[] num = { discMsg[110], discMsg[111], discMsg[112], discMsg[113] };
-            IPAddress ip = new IPAddress(num);
-            return ip;
+            return new IPAddress(num);
         }
 
         public IPAddress GetTunnel1IPSrc()
         {
             Byte[] num = { discMsg[114], discMsg[115], discMsg[116], discMsg[117] };
-            IPAddress ip = new IPAddress(num);
-            return ip;
+            return new IPAddress(num);
         }
 
         public UInt16 GetTunnel1Port()

@@ -99,8 +99,7 @@ namespace DiscoveryGUI
         public IPAddress LocalIPAddress()
         {
             IPHostEntry host;
-            byte[] bytes = { 0, 0, 0, 0 };
-            IPAddress localIP = new IPAddress(bytes);
+            IPAddress localIP = IPAddress.Any;
             List<IPAddress> availIPs = new List<IPAddress>();
 
             host = Dns.GetHostEntry(Dns.GetHostName());

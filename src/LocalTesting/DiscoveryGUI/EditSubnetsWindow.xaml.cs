@@ -28,7 +28,7 @@ namespace DiscoveryGUI
             {
                 string[] editedIps = (SubnetDetails.Text.Trim(' ', '*', '\"')).Replace(Environment.NewLine, " ").Replace(",", " ").Split(' ');
                 editedIps = discVM.DisplayInvalidIP(editedIps);
-                string[] finalIPList = versionDetails.Concat(editedIps).ToArray().Distinct().ToArray();
+                string[] finalIPList = versionDetails.Concat(editedIps).Distinct().ToArray();
 
                 File.WriteAllLines(fileName, finalIPList.Where(lines => !string.IsNullOrWhiteSpace(lines)));
                 Close();

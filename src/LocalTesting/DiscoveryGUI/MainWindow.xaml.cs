@@ -42,7 +42,7 @@ namespace DiscoveryGUI
             var infoVer = Assembly.GetEntryAssembly().GetCustomAttributes(false).Where(x => typeof(AssemblyInformationalVersionAttribute) == x.GetType()).Cast<AssemblyInformationalVersionAttribute>().ToArray();
             var copyRight = Assembly.GetEntryAssembly().GetCustomAttributes(false).Where(x => typeof(AssemblyCopyrightAttribute) == x.GetType()).Cast<AssemblyCopyrightAttribute>().ToArray();
 
-            VersionField.Text = "Ver." + infoVer[0].InformationalVersion.ToString() + " " + copyRight[0].Copyright.ToString(); ;
+            VersionField.Text = "Ver." + infoVer[0].InformationalVersion + " " + copyRight[0].Copyright;
 
             DataGrid241.ItemsSource = list241s;
 
@@ -158,12 +158,12 @@ namespace DiscoveryGUI
                     {
                         if (discVM.SupportsConfigRequest(device.ResponseIndex) == true)
                         {
-                            ConfigBox.Text += ("Updating " + device.IpAddr.ToString() + System.Environment.NewLine);
+                            ConfigBox.Text += ("Updating " + device.IpAddr + System.Environment.NewLine);
                             discVM.SendUpdateRequest(device.ResponseIndex, isFirmware);
                             unitsToUpdate++;
                         }
                         else
-                            ConfigBox.Text += ("Cannot update " + device.IpAddr.ToString() + ", updates not supported" + System.Environment.NewLine);
+                            ConfigBox.Text += ("Cannot update " + device.IpAddr + ", updates not supported" + System.Environment.NewLine);
                     }
                     device.IsUpgraded = false;
                 }
@@ -226,12 +226,12 @@ namespace DiscoveryGUI
                             devcount++;
                             if (discVM.setCfgResponses[0].GetMsgQualifier() == 0x04)
                             {
-                                configText += (dev241.IpAddr.ToString() + " read the file successfully\r\n");
+                                configText += (dev241.IpAddr + " read the file successfully\r\n");
                                 dev241.IsUpgraded = true;
                             }
                             else if (discVM.setCfgResponses[0].GetMsgQualifier() == 0x03)
                             {
-                                configText += ("Received status" + discVM.setCfgResponses[0].GetMsgQualifier().ToString() + " from " + dev241.IpAddr.ToString() + "\r\n");
+                                configText += ("Received status" + discVM.setCfgResponses[0].GetMsgQualifier().ToString() + " from " + dev241.IpAddr + "\r\n");
                                 configText += ("Configuration update error - could not open valid file.\r\n");
                                 if (count25 == 0)
                                 {
@@ -241,7 +241,7 @@ namespace DiscoveryGUI
                             }
                             else if (discVM.setCfgResponses[0].GetMsgQualifier() == 0x02)
                             {
-                                configText += ("Received status" + discVM.setCfgResponses[0].GetMsgQualifier().ToString() + " from " + dev241.IpAddr.ToString() + "\r\n");
+                                configText += ("Received status" + discVM.setCfgResponses[0].GetMsgQualifier().ToString() + " from " + dev241.IpAddr + "\r\n");
                                 configText += ("Configuration update error - could not connect to server.\r\n");
                                 if (count25 == 0)
                                 {
@@ -307,7 +307,7 @@ namespace DiscoveryGUI
                 if (rows > gridcount)
                 {
                     if (discVM.discResponses[gridcount].goodMsg == true)
-                        AddDataGrid241Entry((byte)discVM.discResponses[gridcount].GetHwVersion(), (string)discVM.discResponses[gridcount].GetNetworkMacAddrStr(), discVM.discResponses[gridcount].GetRespondersIP().ToString(), (string)discVM.discResponses[gridcount].GetLocationStr(), gridcount);
+                        AddDataGrid241Entry(discVM.discResponses[gridcount].GetHwVersion(), discVM.discResponses[gridcount].GetNetworkMacAddrStr(), discVM.discResponses[gridcount].GetRespondersIP().ToString(), discVM.discResponses[gridcount].GetLocationStr(), gridcount);
                     else
                         list241s.Add(new DeviceDescription() { IpAddr = discVM.discResponses[gridcount].GetRespondersIP().ToString(), Location = "received bad msg from " + discVM.discResponses[gridcount].GetRespondersIP().ToString(), ResponseIndex = gridcount });
                     zerocount = 0;
