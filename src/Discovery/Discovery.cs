@@ -58,7 +58,7 @@ namespace DiscoveryGUI
                     if (ex is SocketException)
                     {
                         SocketException e = (SocketException)ex;
-                        if (e.ErrorCode != 10060) throw ex;     // if time has not expired, there is a problem
+                        if (e.SocketErrorCode != SocketError.TimedOut) throw ex;     // if time has not expired, there is a problem
                     }
                     else throw ex;
                 }
@@ -239,7 +239,7 @@ namespace DiscoveryGUI
                  + Environment.NewLine;
 
             retStr += "Device Port      : " + PortStatus((status >> 2) & 3) + Environment.NewLine;
-            if (discResponses[i].GetCommRev() >= 1)
+            if (discResponses[i].GetCommRev() >= DiscResponse.SOFTWARE_CFG_PROTOCOL_REV)
             {
                 retStr += "Firmware version : " + discResponses[i].GetFwVersion() + Environment.NewLine;
             }
@@ -298,7 +298,7 @@ namespace DiscoveryGUI
 
         public bool SupportsConfigRequest(int i)
         {
-            if (discResponses[i].GetCommRev() >= 1)
+            if (discResponses[i].GetCommRev() >= DiscResponse.SOFTWARE_CFG_PROTOCOL_REV)
             {
                 return true;
             }
@@ -525,7 +525,7 @@ namespace DiscoveryGUI
                 {
                     discResponses.Add(new DiscResponse(receiveBytes, e.Address));
                 }
-                else if (receiveBytes.Length == 1398)
+                else if (receiveBytes.Length == DiscCfgResponse.DISC_GET_CFG_RESPONSE_SIZE)
                 {
                     cfgRespValid = true;
                     getCfgResponse = new DiscCfgResponse(receiveBytes, e.Address);

@@ -74,7 +74,7 @@ namespace DiscoveryGUI.Tests
         [Fact]
         public void ConfigurationDecodesTheCfgResponse()
         {
-            Byte[] msg = new Byte[1398];
+            Byte[] msg = new Byte[DiscCfgResponse.DISC_GET_CFG_RESPONSE_SIZE];
             Encoding.ASCII.GetBytes("RFIDDISC").CopyTo(msg, 0);
             msg[8] = (byte)DiscResponse.DISC_MSG_TYPE.DISC_GET_CFG_RESP;
             msg[10] = 1;

@@ -224,12 +224,12 @@ namespace DiscoveryGUI
                         {
                             dev241.IsToBeUpgraded = true;
                             devcount++;
-                            if (discVM.setCfgResponses[0].GetMsgQualifier() == 0x04)
+                            if (discVM.setCfgResponses[0].GetMsgQualifier() == (byte)DiscSetCfgResponse.ConfigState.CIC_CFG_COMPLETE)
                             {
                                 configText += (dev241.IpAddr + " read the file successfully\r\n");
                                 dev241.IsUpgraded = true;
                             }
-                            else if (discVM.setCfgResponses[0].GetMsgQualifier() == 0x03)
+                            else if (discVM.setCfgResponses[0].GetMsgQualifier() == (byte)DiscSetCfgResponse.ConfigState.CIC_CFG_FILE_ERR)
                             {
                                 configText += ("Received status" + discVM.setCfgResponses[0].GetMsgQualifier().ToString() + " from " + dev241.IpAddr + "\r\n");
                                 configText += ("Configuration update error - could not open valid file.\r\n");
@@ -239,7 +239,7 @@ namespace DiscoveryGUI
                                     count25++;
                                 }
                             }
-                            else if (discVM.setCfgResponses[0].GetMsgQualifier() == 0x02)
+                            else if (discVM.setCfgResponses[0].GetMsgQualifier() == (byte)DiscSetCfgResponse.ConfigState.CIC_CFG_SERVER_ERR)
                             {
                                 configText += ("Received status" + discVM.setCfgResponses[0].GetMsgQualifier().ToString() + " from " + dev241.IpAddr + "\r\n");
                                 configText += ("Configuration update error - could not connect to server.\r\n");
