@@ -210,7 +210,7 @@ namespace DiscoveryGUI
             Thread.Sleep(1500);
 
             int CountTime = 1200 + 100 * unitsToUpdate;  // 2 min for firmware?
-            int count25 = 0;
+            int msgboxcount = 0;
             while (bDone == false)
             {
                 if (discVM.setCfgRespValid == true)
@@ -233,20 +233,20 @@ namespace DiscoveryGUI
                             {
                                 configText += ("Received status" + discVM.setCfgResponses[0].GetMsgQualifier().ToString() + " from " + dev241.IpAddr + "\r\n");
                                 configText += ("Configuration update error - could not open valid file.\r\n");
-                                if (count25 == 0)
+                                if (msgboxcount == 0)
                                 {
                                     MessageBox.Show("Configuration update error - could not open valid file.");
-                                    count25++;
+                                    msgboxcount++;
                                 }
                             }
                             else if (discVM.setCfgResponses[0].GetMsgQualifier() == (byte)DiscSetCfgResponse.ConfigState.CIC_CFG_SERVER_ERR)
                             {
                                 configText += ("Received status" + discVM.setCfgResponses[0].GetMsgQualifier().ToString() + " from " + dev241.IpAddr + "\r\n");
                                 configText += ("Configuration update error - could not connect to server.\r\n");
-                                if (count25 == 0)
+                                if (msgboxcount == 0)
                                 {
                                     MessageBox.Show("Configuration update error - could not connect to server.");
-                                    count25++;
+                                    msgboxcount++;
                                 }
                             }
                             discVM.ClearSetConfigResponse();
